@@ -25,6 +25,7 @@ namespace scp2_upl
             int cpt_speed = 4;       // 19200bd
             int cpt_pokaz = 1;      // pokazuj wynik
             bool correct = false;   // czy przeszły prawidłowo parametry
+            bool error = false;     // czy któryś parametr był błędny
 
             Log(">");
             Log("************************************************");
@@ -61,15 +62,14 @@ namespace scp2_upl
                                 case 9600   : cpt_speed = 5;break;
                                 default     : cpt_speed = 1;break;
                             }
-                            // The flag reflects only the last /b or /p parsed, so a bad /b
-                            // followed by a valid /p still counts as correct, and with no /b or /p
-                            // at all it stays false.
+                            // A bad /b or /p stops the work whatever follows it, and with no /b or
+                            // /p at all the flag stays false.
                             correct = true;
                         }
                         catch
                         {
                             Log("Wartość parametru /b musi być liczbą !");
-                            correct = false;
+                            error = true;
                         }
                     }
                     else
@@ -84,7 +84,7 @@ namespace scp2_upl
                             catch
                             {
                                 Log("Wartość parametru /p musi być liczbą !");
-                                correct = false;
+                                error = true;
                             }
                         }
                         else
@@ -95,7 +95,7 @@ namespace scp2_upl
             Log("Predkosc='" + arg_b + "', Port='" + arg_p + "', Plik='" + arg_file + "'");
             Log("CPT_Predkosc='" + cpt_speed.ToString() + "', CPT_Port='" + cpt_port.ToString() + "', CPT_Plik='" + arg_file + "', CPT_Interfejs='" + arg_interface.ToString() + "', CPT_Pokaz='" + cpt_pokaz.ToString() + "'");
 
-            if (!correct)
+            if (!correct || error)
             {
                 Log("Błędne parametry, przerywam pracę !");
                 return;
@@ -109,10 +109,10 @@ namespace scp2_upl
             pi.UseShellExecute = false;
             pi.FileName = "Dlookup.exe";
             pi.WindowStyle = ProcessWindowStyle.Normal;
-            // The external program receives one comma-separated string, for example
-            // "plik.txt,5,4,2,1" for /b19200 /p5, so a file name containing a comma or space
-            // shifts the fields.
-            pi.Arguments = arg_file + "," + cpt_port + "," + cpt_speed + "," + arg_interface + "," + cpt_pokaz;
+            // The external program receives one comma-separated argument, for example
+            // "plik.txt,5,4,2,1" for /b19200 /p5, so a file name containing a comma shifts the
+            // fields.
+            pi.ArgumentList.Add(arg_file + "," + cpt_port + "," + cpt_speed + "," + arg_interface + "," + cpt_pokaz);
 
             // uruchom nowy proces i poczekaj na zakończenie
             // kolejno podaj: nazwę pliku, numer portu COM, kod prędkości, interfejs i pokaz
@@ -127,7 +127,7 @@ namespace scp2_upl
             }
             catch (Exception ex)
             {
-                Log("Błąd procesu=" + ex.Message + "\r\n\tPlik=" + pi.FileName + "\r\n\tArgumenty=" + pi.Arguments);
+                Log("Błąd procesu=" + ex.Message + "\r\n\tPlik=" + pi.FileName + "\r\n\tArgumenty=" + pi.ArgumentList[0]);
             }
         }
 

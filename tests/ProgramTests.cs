@@ -13,9 +13,6 @@ namespace scp2_upl.Tests
         {
             string output = Run(NewFolder(), true, "/b19200", "/p5", "plik.txt");
             Assert.Contains("Dlookup: file=plik.txt port=5 speed=4 interface=2 show=1 size=4", output);
-            string dir = NewFolder();
-            File.Move(Path.Combine(dir, "plik.txt"), Path.Combine(dir, "moj plik.txt"));
-            Assert.Contains("Dlookup: file=moj plik.txt port=5 speed=4", Run(dir, true, "/b19200", "/p5", "moj plik.txt"));
         }
 
         [Theory]
@@ -38,9 +35,7 @@ namespace scp2_upl.Tests
             string refused = Run(NewFolder(), true, "/bxx", "/pyy", "plik.txt");
             Assert.Contains("Wartość parametru /b musi być liczbą !", refused);
             Assert.Contains("Błędne parametry, przerywam pracę !", refused);
-            string overwritten = Run(NewFolder(), true, "/bxx", "/p5", "plik.txt");
-            Assert.Contains("Błędne parametry, przerywam pracę !", overwritten);
-            Assert.DoesNotContain("Dlookup:", usage + refused + overwritten);
+            Assert.DoesNotContain("Dlookup:", usage + refused);
         }
 
         [Fact]

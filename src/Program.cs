@@ -136,12 +136,12 @@ namespace scp2_upl
             Console.WriteLine(Message);
             if (!File.Exists(appLog))
             {
-                FileStream fs = File.Create(@appLog);
+                FileStream fs = File.Create(appLog);
                 fs.Close();
             }
             try
             {
-                using (StreamWriter log1 = File.AppendText(@appLog))
+                using (StreamWriter log1 = File.AppendText(appLog))
                 {
                     // Only the first message of each run gets a timestamp, which separates runs in
                     // the shared log file.
